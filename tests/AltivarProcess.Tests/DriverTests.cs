@@ -19,6 +19,28 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.AltivarProcess.Tests
             CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
         }
 
+        /// <summary>
+        /// A drive that answers all but the third block of a request set.
+        /// </summary>
+        private class DriveFailingOneBlock : IDevice
+        {
+            private readonly StandInDrive _drive;
+
+            public DriveFailingOneBlock(StandInDrive drive)
+            {
+                _drive = drive;
+            }
+
+            public Device Device => _drive.Device;
+
+            public TimesyncInfo GetTimesyncInfo() => _drive.GetTimesyncInfo();
+
+            public ResultToPlugin Send(RequestFromPlugin request) => _drive.Send(request);
+
+            public ResultSetToPlugin Send(RequestSetFromPlugin requestSet) =>
+                new ResultSetToPlugin(requestSet.Requests.Select((r, i) => i == 2 ? new ResultToPlugin(CompletionStatus.NoResponse) : _drive.Send(r)).ToArray());
+        }
+
         private static StandInDrive NewDrive(TimesyncInfo.LocalOrUtc method, TimeZoneInfo zone)
         {
             var device = new FactoryAltivarProcess().GetNewDeviceObject(1);
@@ -148,7 +170,7 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.AltivarProcess.Tests
             SetRegisters(drive, 7300, Date(2026, 12, 9), Date(2026, 11, 30));
             SetRegisters(drive, 7310, Time(8, 15), Time(23, 5));
             SetRegisters(drive, 12890, 5, Date(2026, 12, 10), Time(9, 0));
-            drive.NativeValues["177209644"] = 1;
+            drive.NativeValues["177209644"] = 2; // the second fault handle's text is missing
             drive.NativeValues["177209645"] = 1;
             drive.NativeValues["177209345"] = "H:4101;16;Drive overheating";
             drive.NativeValues["177209887"] = "H:4201;1005;Drive thermal state reached";
@@ -163,6 +185,7 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.AltivarProcess.Tests
 
             drive.Cookies[0] = records[^1].Cookie;
             Assert.Empty(Poll(drive));
+            Assert.Equal(CompletionStatus.NoResponse, eventLog.PollLog(new DriveFailingOneBlock(drive), 100, true).Status);
         }
 
         [Fact]

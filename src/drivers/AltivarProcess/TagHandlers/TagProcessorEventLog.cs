@@ -97,6 +97,11 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.AltivarProcess
             if (device != null && requests.Length > 0)
             {
                 var response = device.Send(new RequestSetFromPlugin(requests));
+                var failedResponse = response?.Responses.FirstOrDefault(r => !r.IsOkay);
+                if (failedResponse != null)
+                {
+                    return new ResultFromPluginJustStatus(failedResponse.Status);
+                }
                 records = UpdateRecordsFromResponse(device, response);
             }
             return new ResultFromPluginLogPoll(null, currentLogCookie, records);
@@ -304,6 +309,7 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.AltivarProcess
                         for (int i = 0; i < handleCount; i++)
                         {
                             var value = (resultTag as ResultToPluginNativeValues).RawValue[i];
+                            resultString = "";
                             if (value != null)
                             {
                                 resultString = (string)value;
