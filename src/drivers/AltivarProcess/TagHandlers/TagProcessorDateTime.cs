@@ -39,11 +39,11 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.AltivarProcess
             // Check for AlarmCreationTime tags
             if (Tag.EndsWith("Alarm", StringComparison.Ordinal))
             {
-                timestamp = Utilities.GetTimestamp(device.GetTimesyncInfo(), (short)value[0], (short)value[10]);
+                timestamp = Utilities.GetTimestamp(device.GetTimesyncInfo(), value[0], value[10]);
             }
             else
             {
-                timestamp = Utilities.GetTimestamp(device.GetTimesyncInfo(), (short)value[0], (short)value[1]);
+                timestamp = Utilities.GetTimestamp(device.GetTimesyncInfo(), value[0], value[1]);
             }
 
             if (Utilities.IsTimestampBad(timestamp))

@@ -88,7 +88,7 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.AltivarProcess
         /// <returns></returns>
         internal static bool getSigned64(Int16 reg1, Int16 reg2, Int16 reg3, Int16 reg4, out double res)
         {
-            res = (double)(reg1 + 1000 * reg2 + 1000000 * reg3 + 1000000000 * (double)reg4);
+            res = reg1 + 1000 * reg2 + 1000000 * reg3 + 1000000000 * (double)reg4;
 
             if (res <= 10000000000000000 && res >= -10000000000000000)
             {
