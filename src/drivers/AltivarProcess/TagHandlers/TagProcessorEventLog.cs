@@ -67,7 +67,7 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.AltivarProcess
         public override ResultFromPlugin InitializeLogConfiguration(IDevice device)
         {
             ReadHandleValuesFromTranslator(device);
-            return RetriveCookieFromTranslator(device);
+            return RetrieveCookieFromTranslator(device);
         }
 
         /// <summary>
@@ -87,7 +87,7 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.AltivarProcess
             var status = CompletionStatus.Okay;
             ResultFromPluginRecord[] records = null;
             var currentLogCookie = 0;
-            status = RetriveCookieFromTranslator(device).Status;
+            status = RetrieveCookieFromTranslator(device).Status;
             if (status != CompletionStatus.Okay)
             {
                 return new ResultFromPluginJustStatus(status);
@@ -110,7 +110,7 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.AltivarProcess
 
         #region Private methods
 
-        private ResultFromPlugin RetriveCookieFromTranslator(IDevice device)
+        private ResultFromPlugin RetrieveCookieFromTranslator(IDevice device)
         {
             var addresses = new int[1] { 0 };
             var result = device.Send(new RequestFromPluginLogInfo(null, addresses));

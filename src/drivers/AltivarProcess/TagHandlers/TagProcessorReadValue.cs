@@ -114,11 +114,11 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.AltivarProcess
                     for (int i = 0; i < value.Length; i++)
                     {
                         var reg = value[i].ToString("X4");
-                        var asii1 = Convert.ToInt32(reg.Substring(0, 2), 16);
-                        var asii2 = Convert.ToInt32(reg.Substring(2), 16);
+                        var ascii1 = Convert.ToInt32(reg.Substring(0, 2), 16);
+                        var ascii2 = Convert.ToInt32(reg.Substring(2), 16);
 
-                        var char_1 = asii1 != 0 ? Convert.ToChar(asii1) : ' ';
-                        var char_2 = asii2 != 0 ? Convert.ToChar(asii2) : ' ';
+                        var char_1 = ascii1 != 0 ? Convert.ToChar(ascii1) : ' ';
+                        var char_2 = ascii2 != 0 ? Convert.ToChar(ascii2) : ' ';
 
                         responseString += char_1 + "" + char_2;
                     }
