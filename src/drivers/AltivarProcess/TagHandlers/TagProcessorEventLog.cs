@@ -28,9 +28,9 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.AltivarProcess
         /// </summary>
         private const ushort _eventBlockStartAddress = 7121;
 
-        private const ushort _eventBlockStartAddress2 = 7600;
+        private const ushort _eventAndTimeBlockStartAddress = 7600;
 
-        private const ushort _eventBlockStartAddress3 = 7300;
+        private const ushort _dateTimeBlockStartAddress = 7300;
 
         private const ushort _warningBlockStartAddress = 12890;
 
@@ -140,7 +140,7 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.AltivarProcess
             var filteredDate = new List<short>();
             var filteredTime = new List<short>();
 
-            short priority = 0;
+            short warningEventId = 0;
             short warningDate = 0;
             short warningTime = 0;
 
@@ -168,7 +168,7 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.AltivarProcess
                         filteredTime.Add((resultAsArray[1] as ResultToPluginRegisters).Value[110 + i]);
 
                     }
-                    priority = (short)((resultAsArray[3] as ResultToPluginRegisters).Value[0] + 1000);
+                    warningEventId = (short)((resultAsArray[3] as ResultToPluginRegisters).Value[0] + 1000);
                     warningDate = (resultAsArray[3] as ResultToPluginRegisters).Value[1];
                     warningTime = (resultAsArray[3] as ResultToPluginRegisters).Value[2];
                 }
@@ -184,22 +184,22 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.AltivarProcess
                         break;
                     }
                     String seqNumber = string.Empty;
-                    var stringFormat = prepareLogRecordEntry(device, eventItems[j]);
-                    LogRecordEvent record = new LogRecordEvent(timestamp, logRecordTypeInfo, 0x00, eventItems[j].ToString(), stringFormat.cause, seqNumber, stringFormat.effect, stringFormat.effectValue, cookie);
+                    var logEntry = prepareLogRecordEntry(device, eventItems[j]);
+                    LogRecordEvent record = new LogRecordEvent(timestamp, logRecordTypeInfo, 0x00, eventItems[j].ToString(), logEntry.cause, seqNumber, logEntry.effect, logEntry.effectValue, cookie);
                     _eventRecordBufferList.Add(record);
                      
                 }
 
                 var warningTimeStamp = Utilities.GetTimestamp(device.GetTimesyncInfo(), warningDate, warningTime);                        
-                var priorityCookie = prepareCookie(warningTimeStamp, priority);
+                var warningCookie = prepareCookie(warningTimeStamp, warningEventId);
 
-                if (priorityCookie != _lastKnownRecordWarningCookie)
+                if (warningCookie != _lastKnownRecordWarningCookie)
                 {
-                    var stringFormatForWarning = prepareLogRecordEntry(device, priority);
+                    var warningLogEntry = prepareLogRecordEntry(device, warningEventId);
                     String seqNum = string.Empty;
-                    LogRecordEvent recordFrmPriority = new LogRecordEvent(warningTimeStamp, 0x00, 0x00, priority.ToString(), stringFormatForWarning.cause, seqNum, stringFormatForWarning.effect, stringFormatForWarning.effectValue, cookie);
-                    _lastKnownRecordWarningCookie = priorityCookie;
-                    _eventRecordBufferList.Add(recordFrmPriority);
+                    LogRecordEvent warningRecord = new LogRecordEvent(warningTimeStamp, 0x00, 0x00, warningEventId.ToString(), warningLogEntry.cause, seqNum, warningLogEntry.effect, warningLogEntry.effectValue, cookie);
+                    _lastKnownRecordWarningCookie = warningCookie;
+                    _eventRecordBufferList.Add(warningRecord);
                 }
             }
 
@@ -246,8 +246,8 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.AltivarProcess
             List<RequestFromPlugin> requestList = new List<RequestFromPlugin>
             {
                 new RequestFromPluginModbusRead(_eventBlockStartAddress, 100),
-                new RequestFromPluginModbusRead(_eventBlockStartAddress2, 122),
-                new RequestFromPluginModbusRead(_eventBlockStartAddress3, 20),
+                new RequestFromPluginModbusRead(_eventAndTimeBlockStartAddress, 122),
+                new RequestFromPluginModbusRead(_dateTimeBlockStartAddress, 20),
                 new RequestFromPluginModbusRead(_warningBlockStartAddress, 3)
             };
             return requestList.ToArray();
@@ -262,19 +262,19 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.AltivarProcess
         private static EventlogRecord prepareLogRecordEntry(IDevice device, short eventId)
         {
             var altivarDevice = device.Device as DeviceAltivarProcess;
-            EventlogRecord ermRecord;    
+            EventlogRecord record;    
 
             if (altivarDevice.EventlogData.ContainsKey(eventId))
             {
-                ermRecord = altivarDevice.EventlogData[eventId];
+                record = altivarDevice.EventlogData[eventId];
             }
             else
             {
-                ermRecord.cause = "unknown(0x" + eventId.ToString("X") + ")";
-                ermRecord.effect = "H:" + EventLogUnknownHandleValueRegister;
-                ermRecord.effectValue = "";
+                record.cause = "unknown(0x" + eventId.ToString("X") + ")";
+                record.effect = "H:" + EventLogUnknownHandleValueRegister;
+                record.effectValue = "";
             }
-            return ermRecord;
+            return record;
         }
 
         private static bool ReadHandleValuesFromTranslator(IDevice device)
@@ -321,14 +321,14 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.AltivarProcess
                                 var address = 0L;
                                 var tokens = resultString.Split(new char[] { ';', ':' });
 
-                                EventlogRecord ermRecord;
-                                ermRecord.cause = "H:" + tokens[1];
+                                EventlogRecord record;
+                                record.cause = "H:" + tokens[1];
                                 address = StartAddress[j] + i + 1;
-                                ermRecord.effect = formattedString + address.ToString(CultureInfo.CurrentCulture);
-                                ermRecord.effectValue = tokens[3];
+                                record.effect = formattedString + address.ToString(CultureInfo.CurrentCulture);
+                                record.effectValue = tokens[3];
 
                                 var parsedEventId = Int32.Parse(tokens[2]);
-                                altivarDevice.EventlogData.Add(parsedEventId, ermRecord);
+                                altivarDevice.EventlogData.Add(parsedEventId, record);
                             }
                         }
                     }
