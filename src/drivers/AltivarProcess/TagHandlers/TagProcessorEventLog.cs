@@ -84,10 +84,9 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.AltivarProcess
         /// <returns></returns>
         public override ResultFromPlugin PollLog(IDevice device, int maxNumberOfEntries, bool doDownload)
         {
-            var status = CompletionStatus.Okay;
             ResultFromPluginRecord[] records = null;
             var currentLogCookie = 0;
-            status = RetrieveCookieFromTranslator(device).Status;
+            var status = RetrieveCookieFromTranslator(device).Status;
             if (status != CompletionStatus.Okay)
             {
                 return new ResultFromPluginJustStatus(status);
@@ -317,14 +316,12 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.AltivarProcess
 
                             if (!string.IsNullOrEmpty(resultString))
                             {
-                                var formattedString = "H:";
-                                var address = 0L;
                                 var tokens = resultString.Split(new char[] { ';', ':' });
 
                                 EventlogRecord record;
                                 record.cause = "H:" + tokens[1];
-                                address = StartAddress[j] + i + 1;
-                                record.effect = formattedString + address.ToString(CultureInfo.CurrentCulture);
+                                var address = StartAddress[j] + i + 1;
+                                record.effect = "H:" + address.ToString(CultureInfo.CurrentCulture);
                                 record.effectValue = tokens[3];
 
                                 var parsedEventId = Int32.Parse(tokens[2]);

@@ -51,13 +51,12 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.AltivarProcess
         /// <returns></returns>
         private static ResultFromPlugin getDeviceFirmwareInfo(IDevice device, string Tag)
         {
-            ResultToPlugin result = null;
             var address = 0;
             TagAddressDict.TryGetValue(Tag, out address);
             string firmwareVersion;
             if (address != 0)
             {
-                result = device.Send(new RequestFromPluginModbusRead((ushort)address, 1));
+                var result = device.Send(new RequestFromPluginModbusRead((ushort)address, 1));
                 if (!result.IsOkay)
                 {
                     return new ResultFromPluginJustStatus(result.Status);
@@ -95,13 +94,12 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.AltivarProcess
         /// <returns></returns>
         private static ResultFromPlugin getDeviceCommercialReference(IDevice device, string Tag)
         {
-            ResultToPlugin result = null;
             var address = 0;
             var responseString = "";
             TagAddressDict.TryGetValue(Tag, out address);
             if (address != 0)
             {
-                result = device.Send(new RequestFromPluginModbusRead((ushort)address, 18));
+                var result = device.Send(new RequestFromPluginModbusRead((ushort)address, 18));
                 if (!result.IsOkay)
                 {
                     return new ResultFromPluginJustStatus(result.Status);
@@ -144,13 +142,12 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.AltivarProcess
         /// <returns></returns>
         private static ResultFromPlugin getS64M1K2187Value(IDevice device, string Tag)
         {
-            ResultToPlugin result = null;
             var address = 0;
             double res = 0;
             TagAddressDict.TryGetValue(Tag, out address);
             if (address != 0)
             {
-                result = device.Send(new RequestFromPluginModbusRead((ushort)address, 4));
+                var result = device.Send(new RequestFromPluginModbusRead((ushort)address, 4));
                 if (!result.IsOkay)
                 {
                     return new ResultFromPluginJustStatus(result.Status);
