@@ -12,7 +12,7 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.AltivarProcess
     {
         private static readonly Dictionary<string, int> AltivarTags = new Dictionary<string, int>()
         {
-            { "Time", 7391 },
+            { "Time", TagProcessorClock.DeviceClockAddress },
             { "LastWarning", 12891 },
             { "LastAlarm", 7300 },
         };

@@ -150,26 +150,26 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.AltivarProcess
 
                 if (resultAsArray != null)
                 {
-                    eventItems.Add((resultAsArray[0] as ResultToPluginRegisters).Value[0]);
+                    eventItems.Add((resultAsArray[(int)responseIndex.eventIndex0_10] as ResultToPluginRegisters).Value[0]);
                     for (int i = 0; i < 10; i++)
                     {
                         if (i < 9)
                         {
-                            eventItems.Add((resultAsArray[0] as ResultToPluginRegisters).Value[80 + i]);
+                            eventItems.Add((resultAsArray[(int)responseIndex.eventIndex0_10] as ResultToPluginRegisters).Value[80 + i]);
                         }
-                        filteredDate.Add((resultAsArray[2] as ResultToPluginRegisters).Value[i]);
-                        filteredTime.Add((resultAsArray[2] as ResultToPluginRegisters).Value[10 + i]);
+                        filteredDate.Add((resultAsArray[(int)responseIndex.dateTimeIndex] as ResultToPluginRegisters).Value[i]);
+                        filteredTime.Add((resultAsArray[(int)responseIndex.dateTimeIndex] as ResultToPluginRegisters).Value[10 + i]);
                     }
                     for (int i = 0; i < 6; i++)
                     {
-                        eventItems.Add((resultAsArray[1] as ResultToPluginRegisters).Value[i]);
-                        filteredDate.Add((resultAsArray[1] as ResultToPluginRegisters).Value[100 + i]);
-                        filteredTime.Add((resultAsArray[1] as ResultToPluginRegisters).Value[110 + i]);
+                        eventItems.Add((resultAsArray[(int)responseIndex.eventandTimeIndex] as ResultToPluginRegisters).Value[i]);
+                        filteredDate.Add((resultAsArray[(int)responseIndex.eventandTimeIndex] as ResultToPluginRegisters).Value[100 + i]);
+                        filteredTime.Add((resultAsArray[(int)responseIndex.eventandTimeIndex] as ResultToPluginRegisters).Value[110 + i]);
 
                     }
-                    warningEventId = (short)((resultAsArray[3] as ResultToPluginRegisters).Value[0] + 1000);
-                    warningDate = (resultAsArray[3] as ResultToPluginRegisters).Value[1];
-                    warningTime = (resultAsArray[3] as ResultToPluginRegisters).Value[2];
+                    warningEventId = (short)((resultAsArray[(int)responseIndex.warningIndex] as ResultToPluginRegisters).Value[0] + 1000);
+                    warningDate = (resultAsArray[(int)responseIndex.warningIndex] as ResultToPluginRegisters).Value[1];
+                    warningTime = (resultAsArray[(int)responseIndex.warningIndex] as ResultToPluginRegisters).Value[2];
                 }
                 ulong cookie = 0;
                 for (int j = 0; j < 16; j++)
