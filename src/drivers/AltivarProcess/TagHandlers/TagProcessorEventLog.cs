@@ -9,7 +9,7 @@ using System.Diagnostics.CodeAnalysis;
 namespace MELSALIO.DataAcquisition.DeviceDrivers.AltivarProcess
 {
     /// <summary>
-    /// Handles Event Log function for the device. Slinked to a dedicated tag ("Event Log") in the tag configuration,
+    /// Handles Event Log function for the device. Linked to a dedicated tag ("Event Log") in the tag configuration,
     /// this class reads the device log and returns the log records to the caller (i.e. the driver).
     /// </summary>
     public class TagProcessorEventLog : TagProcessor
